@@ -107,7 +107,7 @@ public class SpawnerBehaviour : NetworkBehaviour
                 index++;
                 
                 //calculate the chance than current structure are the one that wants to be spawned  
-                if((objectStruct.priority + curPriority) - randomNumber < 0 || (objectStruct.priority +curPriority) - randomNumber > objectStruct.priority || isValueFound)
+                if((objectStruct.priority + curPriority) - randomNumber <= 0 || (objectStruct.priority +curPriority) - randomNumber > objectStruct.priority || isValueFound)
                 {
                     curPriority += objectStruct.priority;
                     continue;
