@@ -158,7 +158,7 @@ public class MachineBehaviour : NetworkBehaviour
 
     IEnumerator RefineCoroutine(float waitTime, NetworkObject networkObject, GameManager gameManager)
     {
-        objectInstance = Instantiate(gameManager.GetComponent<ItemManager>().GetItem(networkObject.GetComponent<ObjectBehaviour>().GetId()).itemPrefab, transform.Find("OutputPos"));
+        GameObject previewInstance = Instantiate(gameManager.GetComponent<ItemManager>().GetItem(networkObject.GetComponent<ObjectBehaviour>().GetId()).itemPrefab, transform.Find("OutputPos"));
             
         int timeMultiplier = 2;
         float progress = 0f;
@@ -175,7 +175,7 @@ public class MachineBehaviour : NetworkBehaviour
             transform.Find("Canvas").transform.Find("ProgressBar").GetComponent<Slider>().value = progressBar;
         }
 
-        Destroy(objectInstance);
+        Destroy(previewInstance);
 
         showProgress = false;
         transform.Find("Canvas").transform.Find("ProgressBar").gameObject.SetActive(showProgress);

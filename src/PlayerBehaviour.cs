@@ -290,7 +290,7 @@ public class PlayerBehaviour : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)] // send message from a client to the server
     private void BuildObjectServerRpc(int buildType, int buildIndex, Vector3 spawnPoint)
     {
-        GameObject spawnObj = new GameObject();
+        GameObject spawnObj = null;
         switch (buildType)
         {
             case 0:

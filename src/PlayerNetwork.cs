@@ -31,9 +31,7 @@ public class PlayerNetwork : NetworkBehaviour
         {
             randomNumber.Value = UnityEngine.Random.Range(0, 100);
 
-            spawnedObjectTransform = Instantiate(spawnedObjectPrefab);
-            spawnedObjectTransform.GetComponent<NetworkObject>().Spawn(true);
-            // true = destroy the spawned object with the scene
+            SpawnObjectServerRpc();
         }
 
         Vector3 moveDir = new Vector3(0, 0, 0);
@@ -51,5 +49,13 @@ public class PlayerNetwork : NetworkBehaviour
         {
             Destroy(spawnedObjectTransform.gameObject);
         }
+    }
+
+    [ServerRpc] // only the server may spawn network objects
+    private void SpawnObjectServerRpc()
+    {
+        spawnedObjectTransform = Instantiate(spawnedObjectPrefab);
+        spawnedObjectTransform.GetComponent<NetworkObject>().Spawn(true);
+        // true = destroy the spawned object with the scene
     }
 }

@@ -11,6 +11,7 @@ public class PlayerUIManager : NetworkBehaviour
     {
         
         base.OnNetworkSpawn();
+        curBolts = bolts.Value; // the value at spawn: OnValueChanged fires only for later changes
 
         bolts.OnValueChanged += (int previous, int current) =>
         {

@@ -126,9 +126,11 @@ public class GameTests
         shown = Say("look Refinery", "press Interaction", "show");
         Assert.DoesNotContain("held ", shown);
         Assert.Contains("progress", Line(shown, "Refinery"));
+        // a second Ore refined while the first still is: each refine takes away only its own preview
+        Say("key T", "look 0,0,0", "press Interaction", "look Refinery", "press Interaction");
         shown = Say("wait 2.5", "show");
         Assert.DoesNotContain("progress", Line(shown, "Refinery"));
-        Assert.Matches(@"Ingot\(Clone\) at \([-\d.]+, 1\.15, ", shown);
+        Assert.Equal(2, Regex.Matches(shown, @"Ingot\(Clone\) at \([-\d.]+, 1\.15, ").Count);
     }
 
     [Fact]
